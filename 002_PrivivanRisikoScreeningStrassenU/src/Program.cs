@@ -17,6 +17,15 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
       // This only catches errors on the UI thread, and must be subscribed before Run starts the
       // message loop.
       Application.ThreadException += Application_ThreadException;
+      // Logging takes the first configuration file that exists among Ddx's candidates.
+      foreach (string path in Ddx.Default.LoggerConfigTryPaths())
+      {
+        if (System.IO.File.Exists(path))
+        {
+          log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(path));
+          break;
+        }
+      }
       Application.Run(new WdgScreening());
     }
     #endregion

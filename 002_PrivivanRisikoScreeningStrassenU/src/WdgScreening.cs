@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Resources;
 
-using Ddx = Privivan.Risiko.ScreeningStrassen.ScreeningStrassen_Durchgangsstrassen;
+using Ddx = Privivan.Risiko.ScreeningStrassen.UI.Ddx;
 using Privivan.ExcelBooster;
 
 namespace Privivan.Risiko.ScreeningStrassen.UI
@@ -43,7 +43,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          _correctStyle.SelectionBackColor = Color.DarkGreen;
 
          // _resmgr is static, and Translate fails until this line has run once.
-         _resmgr = RescFr.ResourceManager;
+         _resmgr = RescDe.ResourceManager;
          Translate(this);
       }
 
