@@ -373,14 +373,14 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          // optional first column
          if (_wb == null)
          { // without a workbook there are only the descriptive columns
-            this.dgvElemente.Columns[0].Visible = chkShowElemMetaCols.Checked;
+            SetVisible(this.dgvElemente.Columns[0], chkShowElemMetaCols.Checked);
          }
 
          // others
          for (int i = 1; i < 4; ++i)
          {
             DataGridViewColumn column = this.dgvElemente.Columns[i];
-            column.Visible = chkShowElemMetaCols.Checked;
+            SetVisible(column, chkShowElemMetaCols.Checked);
          }
       }
 
@@ -394,7 +394,19 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          for (int i = 0; i < 4; ++i)
          {
             DataGridViewColumn column = this.dgvParameter.Columns[i];
-            column.Visible = chkShowParamMetaCols.Checked;
+            SetVisible(column, chkShowParamMetaCols.Checked);
+         }
+      }
+
+      /// <summary>
+      /// The Paint handlers call this. Mono's DataGridView repaints whenever a column's Visible is
+      /// set, even to the value it has, so an unchanged value must not be set again.
+      /// </summary>
+      private static void SetVisible(DataGridViewColumn column, bool visible)
+      {
+         if (column.Visible != visible)
+         {
+            column.Visible = visible;
          }
       }
 
