@@ -890,7 +890,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
 
                Field from = Field.Create(Ddx.Default.ResultDatasheet, param.EngineCell);
                int r = from.RowIndex;
-               from = new Field(from.Worksheet, r, "A");
+               from = new Field(Ddx.Default.ResultDatasheet, r, "A");
                Field to = new Field(from.Worksheet, r, "C");
                wb.SetData<List<object>>(from, to, new List<object>[] { row });
             }
