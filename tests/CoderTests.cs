@@ -68,6 +68,29 @@ namespace Privivan.Tests
       Assert.Contains("Unhandled function ABS", ex.InnerException.Message);
     }
 
+    private BoostedBase Rechner(params string[] ausgaben)
+    {
+      var felder = new List<Field>();
+      foreach (string ausgabe in ausgaben)
+      {
+        felder.Add(Field.Create(null, ausgabe));
+      }
+      return (BoostedBase)Activator.CreateInstance(new Coder().Create(_wb, null, felder));
+    }
+
+    [Fact]
+    public void WENN_in_einem_groesseren_Ausdruck_gilt_als_Ganzes()
+    {
+      // =Eingabe!B1/2*IF(Eingabe!B2>20,2,1) with B1 3 and B2 4
+      Assert.Equal(1.5, Rechner("Rechnung!D2").Run()[0]);
+    }
+
+    [Fact]
+    public void Blatt_ohne_Zeile_1_und_Spalte_A_wird_ab_A1_abgebildet()
+    {
+      Assert.Equal(4.0, Rechner("Versetzt!D4")["Versetzt!D4"]);
+    }
+
     [Fact]
     public void L5_Rechner_rechnet_wie_die_Mappe()
     {

@@ -56,7 +56,8 @@ namespace Privivan.Tests
     /// <summary>
     /// Eingabe: B1 3 (name Breite), B2 4 (name Hoehe, scoped to Eingabe), B3 "Hauptstrasse" with a
     /// list validation, B4 empty with a decimal validation, B5 empty with a list validation, B6 empty;
-    /// D1:E3 a text key table, D5:E7 a number key table. Rechnung: the formulas of FORMELN in B1..., D1 a function Coder does not know.
+    /// D1:E3 a text key table, D5:E7 a number key table. Rechnung: the formulas of FORMELN in B1..., D1 a function Coder does not know,
+    /// D2 an IF inside a larger expression. Versetzt: C3 2, D4 =C3*2 (row 1 and column A empty).
     /// Diagramm: x in A2:A3, y in B2:B3, a scatter chart "Verlauf" with the series "Kurve".
     /// </summary>
     public static string Booster(string ordner)
@@ -100,6 +101,7 @@ namespace Privivan.Tests
         Setze(rechnung, "B" + (i + 1), FORMELN[i]);
       }
       Setze(rechnung, "D1", "=ABS(-2)");
+      Setze(rechnung, "D2", "=Eingabe!B1/2*IF(Eingabe!B2>20,2,1)");
 
       var diagramm = (XSSFSheet)mappe.CreateSheet("Diagramm");
       Setze(diagramm, "A1", "x");
@@ -111,6 +113,10 @@ namespace Privivan.Tests
       daten.AddSeries(DataSources.FromNumericCellRange(diagramm, CellRangeAddress.ValueOf("A2:A3")),
                       DataSources.FromNumericCellRange(diagramm, CellRangeAddress.ValueOf("B2:B3"))).SetTitle("Kurve");
       chart.Plot(daten, chart.ChartAxisFactory.CreateValueAxis(AxisPosition.Bottom), chart.ChartAxisFactory.CreateValueAxis(AxisPosition.Left));
+
+      ISheet versetzt = mappe.CreateSheet("Versetzt");
+      Setze(versetzt, "C3", 2);
+      Setze(versetzt, "D4", "=C3*2");
 
       string pfad = Path.Combine(ordner, "Booster.xlsx");
       Speichere(mappe, pfad);

@@ -96,6 +96,31 @@ namespace Privivan.Tests
     }
 
     [Fact]
+    public void Matrix_zaehlt_Zeilen_und_Spalten_wie_angelegt()
+    {
+      var matrix = new Matrix(3, 2);
+      Assert.Equal(3, matrix.RowCount);
+      Assert.Equal(2, matrix.ColumnCount);
+    }
+
+    [Fact]
+    public void Matrix_Bereich_setzt_die_Felder_der_Basis()
+    {
+      var basis = new Matrix(3, 3);
+      double zahl = 0;
+      string text = null;
+      basis.SetGetDoubleMethod("B", 2, () => zahl);
+      basis.SetSetDoubleMethod("B", 2, wert => zahl = wert);
+      basis.SetSetStringMethod("C", 3, wert => text = wert);
+      var bereich = new Matrix(basis, Field.Create("T", "B2"), Field.Create("T", "C3"));
+
+      bereich.SetDouble(1, 1, 5);
+      Assert.Equal(5.0, basis.GetDouble(2, 2));
+      bereich.SetValue(2, 2, "x");
+      Assert.Equal("x", text);
+    }
+
+    [Fact]
     public void L7_StringText_teilt_nicht_in_Zeichenketten()
     {
       List<string> teile = new StringText("=SERIES(\"a;b\";Blatt!A1:A2;Blatt!B1:B2;1)").Split(';');

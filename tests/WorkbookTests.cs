@@ -25,7 +25,7 @@ namespace Privivan.Tests
     {
       using (Workbook wb = Oeffne(Mappen.Booster(_ordner)))
       {
-        Assert.Equal(new[] { "Eingabe", "Rechnung", "Diagramm" }, wb.Sheets);
+        Assert.Equal(new[] { "Eingabe", "Rechnung", "Diagramm", "Versetzt" }, wb.Sheets);
         Assert.Equal(3.0, wb.Value(Field.Create("Eingabe", "B1")));
         Assert.Equal(10.0, wb.Value(Field.Create(null, "Rechnung!B1")));
         Assert.Null(wb.Value(Field.Create("Eingabe", "B6")));
@@ -44,6 +44,18 @@ namespace Privivan.Tests
 
         var ex = Assert.Throws<InvalidOperationException>(() => wb.Value(Field.Create("Fehlt", "A1")));
         Assert.Contains("'Fehlt'", ex.Message);
+      }
+    }
+
+    [Fact]
+    public void GetDimension_gibt_letzte_Zeile_und_Spalte_ab_A1()
+    {
+      using (Workbook wb = Oeffne(Mappen.Booster(_ordner)))
+      {
+        int rows, columns;
+        wb.GetDimension("Versetzt", out rows, out columns);
+        Assert.Equal(4, rows);
+        Assert.Equal(4, columns);
       }
     }
 

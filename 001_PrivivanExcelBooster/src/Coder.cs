@@ -972,6 +972,7 @@ namespace Privivan.ExcelBooster
           string value = "=" + parameters.Substring(0, p1);
           string then = "=" + parameters.Substring(p1 + 1, p2);
           string @else = "=" + parameters.Substring(p1 + 2 + p2);
+          parsed.Append("(");
           parsed.Append(Parse(value, currentWorksheet, ref variables));
           parsed.AppendLine("?");
           parsed.Append(indentation + Parse(then, currentWorksheet, ref variables));
@@ -982,6 +983,7 @@ namespace Privivan.ExcelBooster
             otherValue = new StringBuilder("double.NaN");
           }
           parsed.Append(indentation + otherValue);
+          parsed.Append(")");
         }
         else if (function.Equals("ODER", StringComparison.InvariantCultureIgnoreCase) || function.Equals("OR", StringComparison.InvariantCultureIgnoreCase))
         {

@@ -25,20 +25,20 @@ namespace Privivan.ExcelBooster {
       _setDoubleMethods = new SetDoubleMethod[nRows, nColums];
       _setStringMethods = new SetStringMethod[nRows, nColums];
       _rowStart = 0;
-      // Here the end bounds equal the counts, so RowCount and ColumnCount report one more than the
-      // array size.
-      _rowEnd = nRows;
+      _rowEnd = nRows - 1;
       _columnStart = 0;
-      _columnEnd = nColums;
+      _columnEnd = nColums - 1;
     }
 
     /// <summary>
-    /// A view onto the basis grid: only the getter arrays are shared, so setter calls on a view
-    /// fail on a null array. Row and column bounds become 0-based and inclusive.
+    /// A view onto the basis grid: getters and setters reach the basis cells. Row and column bounds
+    /// become 0-based and inclusive.
     /// </summary>
     public Matrix(Matrix basis, Field start, Field end) {
       _getDoubleMethods = basis._getDoubleMethods;
       _getStringMethods = basis._getStringMethods;
+      _setDoubleMethods = basis._setDoubleMethods;
+      _setStringMethods = basis._setStringMethods;
       _rowStart = start.RowIndex - 1;
       _rowEnd = end.RowIndex - 1;
       _columnStart = ColumnIndex(start.ColumnIndex);

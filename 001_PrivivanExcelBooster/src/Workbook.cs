@@ -381,10 +381,11 @@ namespace Privivan.ExcelBooster
       public void GetDimension(string worksheet, out int rows, out int columns)
       {
          Excel.Worksheet ws = GetWorksheet(worksheet);
-         // UsedRange counts rows and columns from the first used cell, not from A1. For example,
-         // data in B3:D10 gives 8 rows and 3 columns.
-         rows    = ws.UsedRange.Rows.Count;
-         columns = ws.UsedRange.Columns.Count;
+         // UsedRange counts rows and columns from the first used cell, so its start is added to
+         // give the last used row and column counted from A1. For example, data in B3:D10 gives
+         // 10 rows and 4 columns.
+         rows    = ws.UsedRange.Row + ws.UsedRange.Rows.Count - 1;
+         columns = ws.UsedRange.Column + ws.UsedRange.Columns.Count - 1;
       }
 
       /// <summary>
