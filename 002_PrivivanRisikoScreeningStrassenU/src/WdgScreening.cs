@@ -199,6 +199,9 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             return;
          }
 
+         // Mono's grid moves the current cell while the columns are cleared and then reaches for a
+         // column that is already gone, so the current cell is dropped first.
+         this.dgvElemente.CurrentCell = null;
          this.dgvElemente.Columns.Clear();
 
          int columns = 0;
