@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.UserModel.Charts;
 using NPOI.SS.Util;
@@ -119,6 +120,42 @@ namespace Privivan.Tests
       Setze(versetzt, "D4", "=C3*2");
 
       string pfad = Path.Combine(ordner, "Booster.xlsx");
+      Speichere(mappe, pfad);
+      return pfad;
+    }
+
+    /// <summary>
+    /// An input workbook (.xls) laid out like the shipped engine sheet. Strassen: C3 the accident
+    /// rate; rows 5-9 Laenge, DTV, Gefahrgutanteil, Bevoelkerungsdichte, Strassentyp for the columns
+    /// C (1 km), D (3 km) and E, whose DTV is a text. Variante: column C only.
+    /// </summary>
+    public static string Eingabe(string ordner)
+    {
+      var mappe = new HSSFWorkbook();
+      ISheet strassen = mappe.CreateSheet("Strassen");
+      ISheet variante = mappe.CreateSheet("Variante");
+      Setze(strassen, "A1", "Strassen");
+      Setze(strassen, "A3", "Unfallrate");
+      Setze(strassen, "B3", "1/Fzkm");
+      Setze(strassen, "C3", 3e-7);
+      Setze(variante, "C3", 3e-7);
+      object[,] werte =
+      {
+        { "Länge", "km", 1, 3, 1, 2 },
+        { "DTV", "Fz/Tag", 10000, 30000, "viel", 10000 },
+        { "Gefahrgutanteil", "-", 0.01, 0.01, 0.01, 0.01 },
+        { "Bevölkerungsdichte", "P/km2", 1000, 4000, 1000, 1000 },
+        { "Strassentyp", "-", "Hauptstrasse", "Autobahn", "Hauptstrasse", "Nebenstrasse" },
+      };
+      for (int i = 0; i < 5; i++)
+      {
+        for (int spalte = 0; spalte < 5; spalte++)
+        {
+          Setze(strassen, (char)('A' + spalte) + "" + (i + 5), werte[i, spalte]);
+        }
+        Setze(variante, "C" + (i + 5), werte[i, 5]);
+      }
+      string pfad = Path.Combine(ordner, "Eingabe.xls");
       Speichere(mappe, pfad);
       return pfad;
     }
