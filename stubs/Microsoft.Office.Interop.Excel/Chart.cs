@@ -6,24 +6,29 @@ using NPOI.OpenXmlFormats.Dml.Chart;
 using NPOI.XSSF.UserModel;
 
 namespace Microsoft.Office.Interop.Excel {
-  public class ChartObjects {
-    private readonly List<XSSFChart> _charts;
+  /// <summary>
+  /// A collection counted from 1, as Excel's are.
+  /// </summary>
+  public abstract class OneBased<T> {
+    private readonly List<T> _items;
 
-    internal ChartObjects(List<XSSFChart> charts) {
-      _charts = charts;
+    internal OneBased(List<T> items) {
+      _items = items;
     }
 
     public int Count {
       get {
-        return _charts.Count;
+        return _items.Count;
       }
     }
 
-    /// <summary>
-    /// 1-based.
-    /// </summary>
-    public ChartObject Item(int index) {
-      return new ChartObject(new Chart(_charts[index - 1]));
+    public T Item(int index) {
+      return _items[index - 1];
+    }
+  }
+
+  public class ChartObjects : OneBased<ChartObject> {
+    internal ChartObjects(List<ChartObject> charts) : base(charts) {
     }
   }
 
@@ -83,24 +88,8 @@ namespace Microsoft.Office.Interop.Excel {
     }
   }
 
-  public class SeriesCollection {
-    private readonly List<Series> _series;
-
-    internal SeriesCollection(List<Series> series) {
-      _series = series;
-    }
-
-    public int Count {
-      get {
-        return _series.Count;
-      }
-    }
-
-    /// <summary>
-    /// 1-based.
-    /// </summary>
-    public Series Item(int index) {
-      return _series[index - 1];
+  public class SeriesCollection : OneBased<Series> {
+    internal SeriesCollection(List<Series> series) : base(series) {
     }
   }
 

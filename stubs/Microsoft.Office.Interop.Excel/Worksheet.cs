@@ -81,8 +81,14 @@ namespace Microsoft.Office.Interop.Excel {
     /// The charts drawn on the sheet (NPOI keeps charts of .xlsx files only).
     /// </summary>
     public object ChartObjects(object index) {
+      var charts = new List<ChartObject>();
       XSSFDrawing drawing = _sheet.DrawingPatriarch as XSSFDrawing;
-      return new ChartObjects(drawing == null ? new List<XSSFChart>() : drawing.GetCharts());
+      if (drawing != null) {
+        foreach (XSSFChart chart in drawing.GetCharts()) {
+          charts.Add(new ChartObject(new Chart(chart)));
+        }
+      }
+      return new ChartObjects(charts);
     }
 
     internal Workbook Workbook {
