@@ -34,28 +34,15 @@ namespace Privivan.Tests
       MethodInfo behandlung = program.GetMethod("Application_ThreadException", BindingFlags.Static | BindingFlags.NonPublic);
       // each Main subscribes it once more
       Application.ThreadException -= (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler), behandlung);
-      bool beschaeftigt = false;
       var ablauf = new System.Windows.Forms.Timer();
       ablauf.Interval = 200;
       ablauf.Tick += (sender, e) =>
       {
         WdgScreening fenster = Application.OpenForms.Count > 0 ? Application.OpenForms[0] as WdgScreening : null;
-        if (fenster == null || beschaeftigt)
+        if (fenster != null && schritt(fenster))
         {
-          return;
-        }
-        beschaeftigt = true;
-        try
-        {
-          if (schritt(fenster))
-          {
-            ablauf.Stop();
-            fenster.Close();
-          }
-        }
-        finally
-        {
-          beschaeftigt = false;
+          ablauf.Stop();
+          fenster.Close();
         }
       };
       ablauf.Start();
