@@ -140,6 +140,9 @@ namespace Privivan.Tests
       Assert.Equal(4 + 5, grid.Columns.Count);
       Assert.Equal("3", grid.Rows[0].Cells[4 + 3].Value);
       Assert.Equal("viel", grid.Rows[1].Cells[4 + 4].Value);
+      // column C fits its longest value, not only its header
+      Assert.Equal("Hauptstrasse", grid.Rows[4].Cells[4 + 2].Value);
+      Assert.True(grid.Columns[4 + 2].Width > TextRenderer.MeasureText("Hauptstrasse", grid.Font).Width);
 
       blaetter.SelectedItem = "Variante";
       Assert.Equal(4 + 3, grid.Columns.Count);

@@ -181,6 +181,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          {
             row.Cells[columnIndex].Style = style;
          }
+         grd.Invalidate();
       }
 
       private void UpdateSheet()
@@ -280,6 +281,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
 
          this.dgvElemente.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
          this.dgvElemente.DataSource = dv;
+         this.dgvElemente.AutoResizeColumns();
       }
 
       private void UpdateParameter()
@@ -402,8 +404,8 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
       }
 
       /// <summary>
-      /// The Paint handlers call this. Mono's DataGridView repaints whenever a column's Visible is
-      /// set, even to the value it has, so an unchanged value must not be set again.
+      /// Sets a column's Visible only when it changes: Mono's DataGridView repaints whenever Visible
+      /// is set, even to the value it has.
       /// </summary>
       private static void SetVisible(DataGridViewColumn column, bool visible)
       {
