@@ -182,6 +182,7 @@ namespace Privivan.Tests
       "=IF(OR(Eingabe!B1>5,Eingabe!B2>3),1,0)",
       "=CONCATENATE(\"Typ: \",Eingabe!B3)",
       "=IF(FALSE,1,Eingabe!B1)",
+      "=POWER(Eingabe!B2,Eingabe!B2-1)+LOG(100,Eingabe!B2*2.5)+ROUND(Eingabe!B1/7,Eingabe!B2-2)",
     };
   }
 }

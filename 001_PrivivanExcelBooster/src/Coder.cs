@@ -872,11 +872,11 @@ namespace Privivan.ExcelBooster
       }
       else
       {
-        if (function.Equals("POTENZ", StringComparison.InvariantCultureIgnoreCase))
+        if (function.Equals("POTENZ", StringComparison.InvariantCultureIgnoreCase) || function.Equals("POWER", StringComparison.InvariantCultureIgnoreCase))
         {
           int p1 = GetSubpart(parameters, comma);
           string @base = "=" + parameters.Substring(0, p1);
-          string exponent = parameters.Substring(p1 + 1);
+          string exponent = "=" + parameters.Substring(p1 + 1);
           parsed.Append("Math.Pow(");
           parsed.Append(Parse(@base, currentWorksheet, ref variables));
           parsed.AppendLine(",");
@@ -896,7 +896,7 @@ namespace Privivan.ExcelBooster
           else
           {
             string value = "=" + parameters.Substring(0, p1);
-            string @base = parameters.Substring(p1 + 1);
+            string @base = "=" + parameters.Substring(p1 + 1);
             parsed.Append("Math.Log(");
             parsed.Append(Parse(value, currentWorksheet, ref variables));
             parsed.AppendLine(",");
@@ -908,7 +908,7 @@ namespace Privivan.ExcelBooster
         {
           int p1 = GetSubpart(parameters, comma);
           string value = "=" + parameters.Substring(0, p1);
-          string nDigits = parameters.Substring(p1 + 1);
+          string nDigits = "=" + parameters.Substring(p1 + 1);
           parsed.Append("Math.Round(");
           parsed.Append(Parse(value, currentWorksheet, ref variables));
           parsed.AppendLine(",");
