@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Privivan.ExcelBooster;
 using Xunit;
 
@@ -66,6 +67,10 @@ namespace Privivan.Tests
         new Coder().CreateCode("Test", "Rechner", _wb, null, new[] { Field.Create("Rechnung", "D1") }));
       Assert.Contains("'Rechnung'!D1", ex.Message);
       Assert.Contains("Unhandled function ABS", ex.InnerException.Message);
+
+      // an empty argument gives code that does not compile, and the compiler says why
+      ex = Assert.Throws<InvalidOperationException>(() => Rechner("Rechnung!D3"));
+      Assert.Contains("Line number", ex.Message);
     }
 
     private BoostedBase Rechner(params string[] ausgaben)
@@ -94,7 +99,18 @@ namespace Privivan.Tests
     [Fact]
     public void L5_Rechner_rechnet_wie_die_Mappe()
     {
-      Type typ = new Coder().Create(_wb, _eingaben, _ausgaben);
+      // the formulas' numbers are read and written the same under a decimal comma
+      CultureInfo kultur = CultureInfo.CurrentCulture;
+      CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+      Type typ;
+      try
+      {
+        typ = new Coder().Create(_wb, _eingaben, _ausgaben);
+      }
+      finally
+      {
+        CultureInfo.CurrentCulture = kultur;
+      }
       var rechner = (BoostedBase)Activator.CreateInstance(typ);
 
       IList<object> resultat = rechner.Run(3.0, 4.0, "Hauptstrasse");

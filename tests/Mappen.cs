@@ -58,8 +58,10 @@ namespace Privivan.Tests
     /// Eingabe: B1 3 (name Breite), B2 4 (name Hoehe, scoped to Eingabe), B3 "Hauptstrasse" with a
     /// list validation, B4 empty with a decimal validation, B5 empty with a list validation, B6 empty;
     /// D1:E3 a text key table, D5:E7 a number key table. Rechnung: the formulas of FORMELN in B1..., D1 a function Coder does not know,
-    /// D2 an IF inside a larger expression. Versetzt: C3 2, D4 =C3*2 (row 1 and column A empty).
-    /// Diagramm: x in A2:A3, y in B2:B3, a scatter chart "Verlauf" with the series "Kurve".
+    /// D2 an IF inside a larger expression, D3 an OR with an empty argument. Versetzt: C3 2, D4 =C3*2
+    /// (row 1 and column A empty).
+    /// Diagramm: x in A2:A3, y in B2:B3, a scatter chart "Verlauf" with the series "Kurve", then a
+    /// chart without a title.
     /// </summary>
     public static string Booster(string ordner)
     {
@@ -103,6 +105,7 @@ namespace Privivan.Tests
       }
       Setze(rechnung, "D1", "=ABS(-2)");
       Setze(rechnung, "D2", "=Eingabe!B1/2*IF(Eingabe!B2>20,2,1)");
+      Setze(rechnung, "D3", "=IF(OR(Eingabe!B1>1,,FALSE),1,0)");
 
       var diagramm = (XSSFSheet)mappe.CreateSheet("Diagramm");
       Setze(diagramm, "A1", "x");
@@ -114,6 +117,7 @@ namespace Privivan.Tests
       daten.AddSeries(DataSources.FromNumericCellRange(diagramm, CellRangeAddress.ValueOf("A2:A3")),
                       DataSources.FromNumericCellRange(diagramm, CellRangeAddress.ValueOf("B2:B3"))).SetTitle("Kurve");
       chart.Plot(daten, chart.ChartAxisFactory.CreateValueAxis(AxisPosition.Bottom), chart.ChartAxisFactory.CreateValueAxis(AxisPosition.Left));
+      zeichnung.CreateChart(zeichnung.CreateAnchor(0, 0, 0, 0, 3, 16, 10, 30));
 
       ISheet versetzt = mappe.CreateSheet("Versetzt");
       Setze(versetzt, "C3", 2);
@@ -183,6 +187,7 @@ namespace Privivan.Tests
       "=CONCATENATE(\"Typ: \",Eingabe!B3)",
       "=IF(FALSE,1,Eingabe!B1)",
       "=POWER(Eingabe!B2,Eingabe!B2-1)+LOG(100,Eingabe!B2*2.5)+ROUND(Eingabe!B1/7,Eingabe!B2-2)",
+      "=IF(Eingabe!B1>=3,1,0)+IF(Eingabe!B2<=3,10,0)+IF(Eingabe!B3<>\"Autobahn\",100,0)+ROUND(Eingabe!B2*0.625,0)",
     };
   }
 }

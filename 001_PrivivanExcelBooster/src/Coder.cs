@@ -2,6 +2,7 @@ using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -70,6 +71,7 @@ namespace Privivan.ExcelBooster
       options.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
       options.GenerateInMemory = true;
       results = provider.CompileAssemblyFromSource(options, code);
+      provider.Dispose();
       if (results.Errors.Count > 0)
       {
         StringBuilder messages = new StringBuilder();
@@ -79,7 +81,7 @@ namespace Privivan.ExcelBooster
           messages.AppendLine();
           messages.AppendLine();
         }
-        return null;
+        throw new InvalidOperationException(messages.ToString());
       }
       else
         return results.CompiledAssembly;
@@ -605,6 +607,13 @@ namespace Privivan.ExcelBooster
               if (parsed != null)
               {
                 parsed.Append(selectedOperand);
+                // '>=' and '<=' are kept as they are, '<>' becomes '!='
+                if (rest.StartsWith(">=") || rest.StartsWith("<=") || rest.StartsWith("<>"))
+                {
+                  parsed.Append(rest.StartsWith("<>") ? "!=" : rest.Substring(0, 2));
+                  rest = expression.Substring(nChar + 2);
+                  return;
+                }
                 // Append operator
                 parsed.Append(rest[0]);
 
@@ -736,18 +745,18 @@ namespace Privivan.ExcelBooster
       }
       // Is it a number?
       double number;
-      if (Double.TryParse(expression, out number))
+      if (Double.TryParse(expression, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
       {
-        result.Append(number);
+        result.Append(number.ToString(CultureInfo.InvariantCulture));
         return result;
       }
 
       // Is it a percentage number?
       if (expression[length - 1] == '%')
       {
-        if (Double.TryParse(expression.Substring(0, length - 1), out number))
+        if (Double.TryParse(expression.Substring(0, length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
         {
-          result.Append(number / 100.0);
+          result.Append((number / 100.0).ToString(CultureInfo.InvariantCulture));
           return result;
         }
       }
@@ -915,7 +924,7 @@ namespace Privivan.ExcelBooster
           // Excel  numbers are stored as double, but sometimes appear at other places as int, e.g. as the number of decimals
           // in this case, call must be typecasted correctly
           parsed.AppendFormat("{0}(int)({1})", indentation, Parse(nDigits, currentWorksheet, ref variables));
-          parsed.Append(")");
+          parsed.Append(", MidpointRounding.AwayFromZero)");
         }
         else if (function.Equals("SUMME", StringComparison.InvariantCultureIgnoreCase) || function.Equals("SUM", StringComparison.InvariantCultureIgnoreCase))
         {
@@ -1000,7 +1009,7 @@ namespace Privivan.ExcelBooster
           {
             p = GetSubpart(parameters.Substring(pos), comma);
             string param;
-            if (p > 0)
+            if (p >= 0)
             {
               param = "=" + parameters.Substring(pos, p);
             }
@@ -1010,7 +1019,7 @@ namespace Privivan.ExcelBooster
             }
             parsed.Append(indentation + Parse(param, currentWorksheet, ref variables));
             parsed.Append(".ToString()");
-            if (p > 0)
+            if (p >= 0)
             {
               parsed.AppendLine(",");
               pos = pos + p + 1;
@@ -1043,7 +1052,7 @@ namespace Privivan.ExcelBooster
       {
         p = GetSubpart(parameters.Substring(pos), comma);
         string param;
-        if (p > 0)
+        if (p >= 0)
         {
           param = "=" + parameters.Substring(pos, p);
         }
@@ -1052,7 +1061,7 @@ namespace Privivan.ExcelBooster
           param = "=" + parameters.Substring(pos);
         }
         parsed.Append(indent + ParseRange(param, currentWorksheet, ref variables, indent));
-        if (p > 0)
+        if (p >= 0)
         {
           parsed.AppendLine(",");
           pos = pos + p + 1;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Privivan.ExcelBooster {
 
   /// <summary>
-  /// Wraps a chart series whose formula is read as four ';'-separated parts, with the x and y
+  /// Wraps a chart series whose formula is read as four ','-separated parts, with the x and y
   /// ranges as the second and third.
   /// </summary>
   public class Serie {
@@ -29,9 +29,9 @@ namespace Privivan.ExcelBooster {
       if (x.Count != y.Count) {
         throw new InvalidOperationException("Length of x and y differ");
       }
-      // Quoted names in the formula are masked so a ';' inside them does not create extra parts.
+      // Quoted names in the formula are masked so a ',' inside them does not create extra parts.
       StringText t = new StringText(_serie.Formula);
-      var c = t.Split(';');
+      var c = t.Split(',');
       if (c.Count != 4) {
         throw new NotSupportedException("Cannot interpret " + t);
       }
@@ -53,7 +53,7 @@ namespace Privivan.ExcelBooster {
       yRange = new Range(_wb, yStart, yEnd);
       xRange.SetData(x);
       yRange.SetData(y);
-      var formula = String.Format("{0};{1};{2};{3}", c[0], xRange, yRange, c[3]);
+      var formula = String.Format("{0},{1},{2},{3}", c[0], xRange, yRange, c[3]);
       _serie.Formula = formula;
     }
 

@@ -403,7 +403,7 @@ namespace Privivan.ExcelBooster
             Excel.ChartObject chart = (Excel.ChartObject)charts.Item(iChartObj);
             Excel.Chart       xlChart = chart.Chart;
             // Charts that have no title can never match the requested title, so they are skipped.
-            if (xlChart.ChartTitle == null) continue;
+            if (!xlChart.HasTitle) continue;
 
             // Exact title matching...
             if (!xlChart.ChartTitle.Text.Equals(title, StringComparison.InvariantCultureIgnoreCase))

@@ -2,6 +2,7 @@
 // NPOI keeps them; the series of scatter charts are read and pointed at new ranges.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using NPOI.OpenXmlFormats.Dml.Chart;
 using NPOI.XSSF.UserModel;
 
@@ -53,13 +54,22 @@ namespace Microsoft.Office.Interop.Excel {
       _chart = chart;
     }
 
+    public bool HasTitle {
+      get {
+        return _chart.Title != null;
+      }
+    }
+
     /// <summary>
-    /// Null for a chart without a title.
+    /// Fails for a chart without a title, as Excel's does.
     /// </summary>
     public ChartTitle ChartTitle {
       get {
         XSSFRichTextString title = _chart.Title;
-        return title == null ? null : new ChartTitle(title.String);
+        if (title == null) {
+          throw new COMException("The chart has no title");
+        }
+        return new ChartTitle(title.String);
       }
     }
 
@@ -111,16 +121,16 @@ namespace Microsoft.Office.Interop.Excel {
     }
 
     /// <summary>
-    /// =SERIES(name;x range;y range;order). Writing it points the x and y values at the ranges
+    /// =SERIES(name,x range,y range,order), as Excel gives it. Writing it points the x and y values at the ranges
     /// given; their cached values are dropped, so the chart reads the cells when it is opened.
     /// </summary>
     public string Formula {
       get {
         string name = _ser.tx.strRef != null ? _ser.tx.strRef.f : "\"" + _ser.tx.v + "\"";
-        return string.Format("=SERIES({0};{1};{2};{3})", name, _ser.xVal.numRef.f, _ser.yVal.numRef.f, _ser.order.val);
+        return string.Format("=SERIES({0},{1},{2},{3})", name, _ser.xVal.numRef.f, _ser.yVal.numRef.f, _ser.order.val);
       }
       set {
-        string[] parts = value.Substring(0, value.Length - 1).Split(';');
+        string[] parts = value.Substring(0, value.Length - 1).Split(',');
         int n = parts.Length;
         if (n < 4) {
           throw new ArgumentException("Cannot interpret " + value);
