@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Privivan.Risiko.ScreeningStrassen.UI;
 using Xunit;
@@ -14,6 +15,7 @@ namespace Privivan.Tests
     private static readonly string Programmordner = Path.GetDirectoryName(typeof(Ddx).Assembly.Location);
     private readonly string _ordner = Mappen.Ordner();
     private readonly string _arbeitsordner = Environment.CurrentDirectory;
+    private readonly CultureInfo _kultur = CultureInfo.CurrentCulture;
 
     public DdxTests()
     {
@@ -23,6 +25,7 @@ namespace Privivan.Tests
     public void Dispose()
     {
       Environment.CurrentDirectory = _arbeitsordner;
+      CultureInfo.CurrentCulture = _kultur;
     }
 
     /// <summary>
@@ -46,10 +49,11 @@ namespace Privivan.Tests
     [Fact]
     public void Felder_aus_Standardzellen_benannten_Zellen_und_Angaben()
     {
+      CultureInfo.CurrentCulture = new CultureInfo("de-DE");
       Konfiguration("ScreeningStrassen.xml",
         "<Input enginesheet=\"Engine\" enginecolumn=\"C\" descriptioncolumn=\"A\" unitcolumn=\"B\">" +
         "<ParameterField enginecell=\"Engine!C3\" />" +
-        "<ElementField row=\"5\" lengthField=\"true\" normLength=\"2\" />" +
+        "<ElementField row=\"5\" lengthField=\"true\" normLength=\"2.5\" />" +
         "<ElementField row=\"6\" enginecell=\"D6\" description=\"Verkehr\" unitcell=\"L2\" />" +
         "<ElementField row=\"7\" enginecell=\"12\" descriptioncell=\"Engine!L3\" unit=\"%\" />" +
         "</Input>",
@@ -70,10 +74,17 @@ namespace Privivan.Tests
       }, felder);
       Assert.Equal(new[] { "5", "6", "7" }, ((List<Ddx.ElementField>)ddx.ElementFields).ConvertAll(f => f.Row));
       Assert.Single(ddx.ParameterFields);
-      Assert.Equal(2.0, ddx.NormLength);
+      Assert.Equal(2.5, ddx.NormLength);
       // without an Output template and data sheet the engine's serve
       Assert.Equal(Path.Combine(Programmordner, "Engine.xlsx"), ddx.ResultFileTemplate);
       Assert.Equal("Engine", ddx.ResultDatasheet);
+
+      // without description and unit columns a field that names no such cell has neither
+      Konfiguration("ScreeningStrassen.xml",
+        "<Input enginesheet=\"Engine\" enginecolumn=\"C\"><ElementField row=\"5\" /></Input>", "<Output />");
+      Ddx.InputField ohne = new Ddx().InputFields[0];
+      Assert.Null(ohne.Description);
+      Assert.Null(ohne.Unit);
     }
 
     [Fact]
@@ -132,6 +143,25 @@ namespace Privivan.Tests
       Assert.Equal("Arbeitsordner", new Ddx().ResultDatasheet);
 
       string verbunden = Konfiguration("Verbunden.xml", "<Input enginesheet=\"Engine\" enginecolumn=\"C\" />", "<Output datasheet=\"Verbunden\" />");
+      Assert.Equal("Verbunden", new Ddx(verbunden).ResultDatasheet);
+
+      // relative paths in a connection file beside the program count from there
+      string verbindung = Path.Combine(Programmordner, "ScreeningStrassenConn.xml");
+      string daneben = Path.Combine(Programmordner, "Daneben.xml");
+      File.Copy(verbunden, daneben);
+      File.WriteAllText(verbindung,
+        "<Config><ScreeningStrassen><Xml path=\"Daneben.xml\" /></ScreeningStrassen><Logging path=\"log.config\" /></Config>");
+      try
+      {
+        Assert.Equal("Verbunden", new Ddx().ResultDatasheet);
+        Assert.Equal(Path.Combine(Programmordner, "log.config"), new Ddx().LoggerConfigTryPaths()[0]);
+      }
+      finally
+      {
+        File.Delete(verbindung);
+        File.Delete(daneben);
+      }
+
       string logging = Path.Combine(_ordner, "log.config");
       File.WriteAllText(Path.Combine(_ordner, "ScreeningStrassenConn.xml"), string.Format(
         "<Config><ScreeningStrassen><Xml path=\"{0}\" /></ScreeningStrassen><Logging path=\"{1}\" /></Config>", verbunden, logging));

@@ -49,8 +49,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
         #region public
 
         /// <summary>
-        /// The calculator is built once per instance and is not rebuilt after the configuration
-        /// reloads.
+        /// The calculator is built once per configuration and built again after it reloads.
         /// </summary>
         public BoostedBase RiskCalc
         {
@@ -817,9 +816,9 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
 
 
                 attr = node.Attributes[@"descriptioncell"];
-                // With neither an explicit cell nor a row there is no way to place the
-                // description, so none is set.
-                if ( attr != null || row != null )
+                // With neither an explicit cell nor a row and a default column there is no way to
+                // place the description, so none is set.
+                if ( attr != null || ( row != null && data._defaultDescriptionColumn != null ) )
                 {
                     string cell = GetFullCellName( attr, data._defaultSheet, data._defaultDescriptionColumn, row );
                     inputField.SetDescriptionCell( cell );
@@ -834,7 +833,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 }
 
                 attr = node.Attributes[@"unitcell"];
-                if ( attr != null || row != null )
+                if ( attr != null || ( row != null && data._defaultUnitColumn != null ) )
                 {
                     string cell = GetFullCellName( attr, data._defaultSheet, data._defaultUnitColumn, row );
                     inputField.SetUnitCell( cell );
@@ -850,12 +849,12 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 if ( attr != null )
                 {
                     // Any lengthField attribute, even "false", lets normLength override the shared
-                    // value; the last such field wins. Both parse with the current culture.
+                    // value; the last such field wins. normLength is read with a decimal point.
                     inputField.IsLengthField = Boolean.Parse( attr.Value );
                     attr = node.Attributes[@"normLength"];
                     if ( attr != null )
                     {
-                        data._normLength = double.Parse( attr.Value );
+                        data._normLength = double.Parse( attr.Value, System.Globalization.CultureInfo.InvariantCulture );
                     }
                 }
 
@@ -887,8 +886,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             string result;
             if ( attr == null )
             {
-                // The default description or unit column may be null here, which yields an address
-                // like "Input!12".
+                // The default column may be null here, which yields an address like "Input!12".
                 if ( row == null )
                     throw new ArgumentNullException( "row and attr = null" );
                 result = string.Format( @"{0}!{1}{2}", defaultSheet, defaultColumn, row );
@@ -960,20 +958,26 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 _sourceTime = DateTime.MinValue;
                 _connectionTime = System.IO.File.GetLastWriteTime( _connectionFile );
             }
-            else if ( string.IsNullOrEmpty( _connectionFile ) )
+            else if ( _connectionFile == "" )
             {
-                // Without a connection file the source is looked up again on every call, in the
-                // current directory first and then next to the assembly.
+                // A parameterless instance without a connection file looks the source up again on
+                // every call, in the current directory first and then next to the assembly.
                 _sourceFile = GetConfigSource( null );
             }
             // A source file that does not exist yields a write time distinct from MinValue, so a
             // missing or null source still forces GetData, which then fails on load.
             if ( System.IO.File.GetLastWriteTime( _sourceFile ) != _sourceTime )
             {
-                // Replacing _data does not clear the cached calculator, field lists or
-                // Gefaehrdungen, so those keep the values built from the earlier configuration.
+                // The calculator, field lists and Gefaehrdungen built from the earlier
+                // configuration are dropped with it.
                 _data = GetData( _sourceFile );
                 _sourceTime = System.IO.File.GetLastWriteTime( _sourceFile );
+                _riskCalcType = null;
+                _riskCalc = null;
+                _inputFields = null;
+                _elementFields = null;
+                _parameterFields = null;
+                _gefaehrdungen = null;
             }
         }
 
@@ -1020,7 +1024,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 XmlAttribute attr = doc.SelectSingleNode( @"/Config/ScreeningStrassen/Xml" ).Attributes[@"path"];
                 if ( attr != null )
                 {
-                    result = attr.Value;
+                    result = GetFullPath( Path.GetDirectoryName( connectionFile ), attr.Value );
                 }
                 return result;
             }
@@ -1046,7 +1050,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             {
                 return null;
             }
-            string result = attr.Value;
+            string result = GetFullPath( Path.GetDirectoryName( connectionFile ), attr.Value );
             return result;
         }
 
@@ -1179,12 +1183,17 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
         {
             Coder coder = new Coder( );
             Workbook wb = GetWorkbook( );
-            IList<Field> inputFields = GetInputFields( );
-            IList<Field> outputFields = GetOutputFields( wb );
-            Type result = coder.Create( wb, inputFields, outputFields );
-            // The workbook is not closed when generation throws.
-            wb.Close( );
-            return result;
+            try
+            {
+                IList<Field> inputFields = GetInputFields( );
+                IList<Field> outputFields = GetOutputFields( wb );
+                Type result = coder.Create( wb, inputFields, outputFields );
+                return result;
+            }
+            finally
+            {
+                wb.Close( );
+            }
         }
 
         private Workbook GetWorkbook( )

@@ -480,14 +480,14 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             if (exception == null)
             {
                // A length field that did not convert is only reported once the engine accepted the
-               // values. It then aborts the whole run instead of marking just this column red.
-               if (inp.Exception != null)
-               {
-                  throw inp.Exception;
-               }
-
+               // values. It then marks this column red like an error of the engine.
                try
                {
+                  if (inp.Exception != null)
+                  {
+                     throw inp.Exception;
+                  }
+
                   output = engine.Run();
                }
                catch (Exception ex)
@@ -513,7 +513,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             }
          }
 
-         if (errors.Length > 0)
+         if (errors.Length > 0 || done == 0)
          {
             string msg = Translate("Ungueltige_Kolonnen_gefunden") + System.Environment.NewLine + errors;
 
