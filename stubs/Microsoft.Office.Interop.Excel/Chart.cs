@@ -121,8 +121,9 @@ namespace Microsoft.Office.Interop.Excel {
     }
 
     /// <summary>
-    /// =SERIES(name,x range,y range,order), as Excel gives it. Writing it points the x and y values at the ranges
-    /// given; their cached values are dropped, so the chart reads the cells when it is opened.
+    /// =SERIES(name,x range,y range,order), as Excel gives it. Writing it points the x and y values
+    /// at the ranges given; their cached values are dropped, so the chart reads the cells when it is
+    /// opened.
     /// </summary>
     public string Formula {
       get {
