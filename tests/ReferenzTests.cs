@@ -88,7 +88,7 @@ namespace Privivan.Tests
       Assert.Equal(5.0, matrix.GetDouble(2, 2));
       matrix.SetValue(1, 1, 7);
       Assert.Equal("7", matrix.GetValue(1, 1));
-      matrix.GetString(1, 1, "b");
+      matrix.SetString(1, 1, "b");
       Assert.Equal("b", matrix.GetString(1, 1));
 
       Assert.Throws<InvalidOperationException>(() => matrix.GetValue(1, 2));

@@ -843,15 +843,15 @@ namespace Privivan.ExcelBooster
     /// <summary>
     /// Collects the fields referenced by an expression
     /// </summary>
-    /// <param name="rangeStart"></param>
+    /// <param name="expression"></param>
     /// <param name="currentWorksheet"></param>
     /// <param name="rangeVars"></param>
     /// <returns></returns>
-    public static void GetFields(string rangeStart, string currentWorksheet, ref List<Field> rangeVars)
+    public static void GetFields(string expression, string currentWorksheet, ref List<Field> rangeVars)
     {
       Coder creator = new Coder();
       // Just calls the parse method
-      creator.Parse(rangeStart, currentWorksheet, ref rangeVars);
+      creator.Parse(expression, currentWorksheet, ref rangeVars);
     }
 
     /// <summary>

@@ -19,15 +19,15 @@ namespace Privivan.ExcelBooster {
     #endregion
 
     #region constructors
-    public Matrix(int nRows, int nColums) {
-      _getDoubleMethods = new GetDoubleMethod[nRows, nColums];
-      _getStringMethods = new GetStringMethod[nRows, nColums];
-      _setDoubleMethods = new SetDoubleMethod[nRows, nColums];
-      _setStringMethods = new SetStringMethod[nRows, nColums];
+    public Matrix(int nRows, int nColumns) {
+      _getDoubleMethods = new GetDoubleMethod[nRows, nColumns];
+      _getStringMethods = new GetStringMethod[nRows, nColumns];
+      _setDoubleMethods = new SetDoubleMethod[nRows, nColumns];
+      _setStringMethods = new SetStringMethod[nRows, nColumns];
       _rowStart = 0;
       _rowEnd = nRows - 1;
       _columnStart = 0;
-      _columnEnd = nColums - 1;
+      _columnEnd = nColumns - 1;
     }
 
     /// <summary>
@@ -140,7 +140,7 @@ namespace Privivan.ExcelBooster {
       method(value);
     }
 
-    public void GetString(int row, int column, string value) {
+    public void SetString(int row, int column, string value) {
       SetStringMethod method = _setStringMethods[row - 1 + _rowStart, column - 1 + _columnStart];
       method(value);
     }

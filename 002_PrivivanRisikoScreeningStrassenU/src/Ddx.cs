@@ -294,7 +294,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 else if ( nodesSumme.Count == 1 )
                 {
                     XmlNode nodeSumme = nodesSumme[0];
-                    gefaehrdung = CreateGefaehrungS( nodeSumme );
+                    gefaehrdung = CreateGefaehrdungS( nodeSumme );
                 }
                 else
                 {
@@ -334,7 +334,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
 
         #region private
 
-        private static GefaehrdungS CreateGefaehrungS( XmlNode nodeSumme )
+        private static GefaehrdungS CreateGefaehrdungS( XmlNode nodeSumme )
         {
             GefaehrdungS result = new GefaehrdungS( );
 
@@ -1085,7 +1085,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
             List<InputField> result = new List<InputField>( _data._inputFields.Count );
             try
             {
-                int data = 0;
+                int nLengthFields = 0;
                 foreach ( InputField ddxField in _data._inputFields )
                 {
                     InputField resultField = ddxField.Clone( );
@@ -1119,15 +1119,15 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                     }
                     if ( resultField.IsLengthField )
                     {
-                        data++;
+                        nLengthFields++;
                     }
                     result.Add( resultField );
                 }
                 // At most one input may be flagged as length field; the check runs after all
                 // fields are built.
-                if ( data > 1 )
+                if ( nLengthFields > 1 )
                 {
-                    throw new InvalidOperationException( "Expected 0 or 1 lengthField, got " + data );
+                    throw new InvalidOperationException( "Expected 0 or 1 lengthField, got " + nLengthFields );
                 }
             }
             finally
@@ -1233,14 +1233,14 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
                 {
                     fields = InitWAFields( ge, wb );
                 }
-                catch ( Exception hmm )
+                catch ( Exception inner )
                 {
                     // Wraps any failure with the Leitstoff and Indikator so the faulty
                     // configuration entry can be identified.
                     string message =
                         string.Format( "Konfigurationsfehler: WA-Felder für {0}, {1} konnten nicht initialisiert werden",
                         ge.Leitstoff, ge.Indikator );
-                    throw new System.IO.InvalidDataException( message, hmm );
+                    throw new System.IO.InvalidDataException( message, inner );
                 }
                 result.AddRange( fields );
             }

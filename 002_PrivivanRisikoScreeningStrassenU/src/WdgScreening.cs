@@ -703,9 +703,9 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          private bool _selected;
          private bool _calculating = false;
 
-         public GefaehrdungInfoBasis(Ddx.GefaehrdungBasis basisGefaehrundung)
+         public GefaehrdungInfoBasis(Ddx.GefaehrdungBasis basisGefaehrdung)
          {
-            _gefaehrdung = basisGefaehrundung;
+            _gefaehrdung = basisGefaehrdung;
          }
 
          public Ddx.GefaehrdungBasis BasisGefaehrdung
@@ -799,10 +799,10 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
          private readonly Ddx.GefaehrdungE _gefaehrdung;
          private List<WeightedWAValues> _waValues;
 
-         public GefaehrdungInfoE(Ddx.GefaehrdungE basisGefaehrundung)
-            : base(basisGefaehrundung)
+         public GefaehrdungInfoE(Ddx.GefaehrdungE basisGefaehrdung)
+            : base(basisGefaehrdung)
          {
-            _gefaehrdung = basisGefaehrundung;
+            _gefaehrdung = basisGefaehrdung;
          }
 
          public Ddx.GefaehrdungE BasisGefaehrdung
