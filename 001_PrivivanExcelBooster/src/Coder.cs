@@ -1186,9 +1186,7 @@ namespace Privivan.ExcelBooster
     /// <returns></returns>
     private string GetGetPropertyName(Field field)
     {
-      string cell = GetCellName(field);
-      string propertyName = cell;
-      return propertyName;
+      return GetCellName(field);
     }
 
     /// <summary>

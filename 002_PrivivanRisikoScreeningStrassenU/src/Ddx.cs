@@ -606,8 +606,7 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
 
             protected override InputField CloneField( )
             {
-                ParameterField result = ( ParameterField )base.CloneField( );
-                return result;
+                return base.CloneField( );
             }
         }
 
@@ -1251,8 +1250,8 @@ namespace Privivan.Risiko.ScreeningStrassen.UI
         {
             // Both counts stay zero when no W column is configured, so only the explicit WAField
             // pairs are returned.
-            int sheetRowCount = default( int );
-            int sheetColumnCount = default( int );
+            int sheetRowCount = 0;
+            int sheetColumnCount = 0;
             List<Field> result = new List<Field>( );
 
             if ( !string.IsNullOrEmpty( gefaehrdung.WColumn ) )
