@@ -47,7 +47,7 @@ namespace Privivan.Tests
     private readonly Tabelle _t = new Tabelle();
 
     [Fact]
-    public void L6_SVerweis_mit_Zahl_genau_und_sortiert()
+    public void SVerweis_mit_Zahl_genau_und_sortiert()
     {
       Matrix bereich = _t.Range("T", "A1:B3");
       Assert.Equal(2.0, _t.SVerweis(20.0, bereich, 2, false));
@@ -58,7 +58,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L6_SVerweis_mit_Text_genau_vor_Gross_Kleinschreibung()
+    public void SVerweis_mit_Text_genau_vor_Gross_Kleinschreibung()
     {
       Matrix bereich = _t.Range("T", "C1:D3");
       Assert.Equal(3.0, _t.SVerweis("Nebenstrasse", bereich, 2, false));
@@ -68,7 +68,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L6_Summe_Max_Min_Oder_Verketten()
+    public void Summe_Max_Min_Oder_Verketten()
     {
       Assert.Equal(6.0, _t.Summe(1, 2, 3));
       Assert.Equal(0.0, _t.Summe());
@@ -81,7 +81,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L6_ExcelEquals_und_Wenn()
+    public void ExcelEquals_und_Wenn()
     {
       Assert.True(_t.ExcelEquals(2.0, 2.0));
       Assert.True(_t.ExcelEquals("", null));

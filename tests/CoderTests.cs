@@ -26,7 +26,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L4_CreateCode_uebersetzt_Operatoren_Namen_und_Funktionen()
+    public void CreateCode_uebersetzt_Operatoren_Namen_und_Funktionen()
     {
       string code = new Coder().CreateCode("Test", "Rechner", _wb, _eingaben, _ausgaben);
 
@@ -61,7 +61,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L4_unbekannte_Funktion_nennt_das_Feld()
+    public void Unbekannte_Funktion_nennt_das_Feld()
     {
       var ex = Assert.Throws<InvalidOperationException>(() =>
         new Coder().CreateCode("Test", "Rechner", _wb, null, new[] { Field.Create("Rechnung", "D1") }));
@@ -97,7 +97,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L5_Rechner_rechnet_wie_die_Mappe()
+    public void Rechner_rechnet_wie_die_Mappe()
     {
       // the formulas' numbers are read and written the same under a decimal comma
       CultureInfo kultur = CultureInfo.CurrentCulture;

@@ -134,7 +134,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P1_Konfiguration_im_Arbeitsordner_neben_dem_Programm_oder_ueber_die_Verbindung()
+    public void Konfiguration_im_Arbeitsordner_neben_dem_Programm_oder_ueber_die_Verbindung()
     {
       Assert.Equal("Resultat", new Ddx().ResultDatasheet);
       Assert.Equal(new[] { Path.Combine(Programmordner, "logging.config") }, new Ddx().LoggerConfigTryPaths());
@@ -170,7 +170,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P1_Konfiguration_wird_nach_einer_Aenderung_neu_gelesen()
+    public void Konfiguration_wird_nach_einer_Aenderung_neu_gelesen()
     {
       string pfad = Konfiguration("Erst");
       var ddx = new Ddx();

@@ -95,7 +95,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P1_Start_zeigt_das_Hauptfenster_deutsch_mit_Bildern_und_Elementen()
+    public void Start_zeigt_das_Hauptfenster_deutsch_mit_Bildern_und_Elementen()
     {
       var texte = new List<string>();
       Image bild = null;
@@ -126,7 +126,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P2_Eingabedatei_fuellt_Tabellenblaetter_und_Elemente()
+    public void Eingabedatei_fuellt_Tabellenblaetter_und_Elemente()
     {
       WdgScreening fenster = Zeige();
       using (var dialoge = new Dialoge())
@@ -151,7 +151,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P3_Ausgabedatei_waehlen()
+    public void Ausgabedatei_waehlen()
     {
       WdgScreening fenster = Zeige();
       string pfad = Path.Combine(_ordner, "Resultat.xls");
@@ -164,7 +164,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P4_Berechnen_meldet_fehlende_Angaben_und_ungueltige_Kolonnen()
+    public void Berechnen_meldet_fehlende_Angaben_und_ungueltige_Kolonnen()
     {
       WdgScreening fenster = Zeige();
       TextBox eingabe = Steuerelement<TextBox>(fenster, "txtEingabe");
@@ -206,7 +206,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P4_Berechnen_schreibt_Eingaben_Treppenkurven_und_Diagramm()
+    public void Berechnen_schreibt_Eingaben_Treppenkurven_und_Diagramm()
     {
       WdgScreening fenster = Zeige();
       string resultat = Path.Combine(_ordner, "Resultat.xls");
@@ -272,7 +272,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void P5_Fehler_im_Fenster_zeigt_den_Fehlerdialog()
+    public void Fehler_im_Fenster_zeigt_den_Fehlerdialog()
     {
       // a configuration in the working folder comes first; this one lacks its Engine
       File.WriteAllText(Path.Combine(_ordner, "ScreeningStrassen.xml"), "<Config />");

@@ -8,7 +8,7 @@ namespace Privivan.Tests
   public class ReferenzTests
   {
     [Fact]
-    public void L7_Field_liest_Blatt_Spalte_und_Zeile()
+    public void Field_liest_Blatt_Spalte_und_Zeile()
     {
       Field field = Field.Create("Blatt", "'Daten'!$AB$12");
       Assert.Equal("Daten", field.Worksheet);
@@ -30,7 +30,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L7_Range_aus_Text_und_zurueck()
+    public void Range_aus_Text_und_zurueck()
     {
       Range range = Range.Create(null, "Blatt", "B2:D5");
       Assert.Equal("Blatt!B2:D5", range.ToString());
@@ -47,7 +47,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L7_Matrix_Spaltennamen_und_Bereichsfelder()
+    public void Matrix_Spaltennamen_und_Bereichsfelder()
     {
       Assert.Equal("A", Matrix.ColumnName(1));
       Assert.Equal("Z", Matrix.ColumnName(26));
@@ -71,7 +71,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L7_Matrix_liest_und_setzt_ueber_Methoden()
+    public void Matrix_liest_und_setzt_ueber_Methoden()
     {
       var matrix = new Matrix(2, 2);
       double zahl = 1;
@@ -121,7 +121,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L7_StringText_teilt_nicht_in_Zeichenketten()
+    public void StringText_teilt_nicht_in_Zeichenketten()
     {
       List<string> teile = new StringText("=SERIES(\"a;b\";Blatt!A1:A2;Blatt!B1:B2;1)").Split(';');
       Assert.Equal(new[] { "=SERIES(\"a;b\"", "Blatt!A1:A2", "Blatt!B1:B2", "1)" }, teile);
@@ -130,7 +130,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L7_Coder_GetSubpart_und_GetFields()
+    public void Coder_GetSubpart_und_GetFields()
     {
       Assert.Equal(10, Coder.GetSubpart("SUM(A1,B2),C3", ","));
       Assert.Equal(5, Coder.GetSubpart("\"a,b\",c", ","));

@@ -21,7 +21,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L1_liest_Blaetter_Werte_Texte_Namen_und_Ausdehnung()
+    public void Liest_Blaetter_Werte_Texte_Namen_und_Ausdehnung()
     {
       using (Workbook wb = Oeffne(Mappen.Booster(_ordner)))
       {
@@ -60,7 +60,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L1_LoadProperties_gibt_Formel_und_Typ_leere_Felder_nach_Gueltigkeitspruefung()
+    public void LoadProperties_gibt_Formel_und_Typ_leere_Felder_nach_Gueltigkeitspruefung()
     {
       using (Workbook wb = Oeffne(Mappen.Booster(_ordner)))
       {
@@ -91,7 +91,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L1_Close_Reopen_und_Dispose()
+    public void Close_Reopen_und_Dispose()
     {
       string pfad = Mappen.Booster(_ordner);
       Workbook wb = Oeffne(pfad);
@@ -116,7 +116,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L2_SetData_schreibt_Spalte_und_Zeilen_in_die_Kopie()
+    public void SetData_schreibt_Spalte_und_Zeilen_in_die_Kopie()
     {
       string pfad = Mappen.Booster(_ordner);
       string kopie = Path.Combine(_ordner, "Kopie.xlsx");
@@ -156,7 +156,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L3_Serie_SetData_schreibt_Werte_und_zeigt_die_Serie_auf_die_neuen_Bereiche()
+    public void Serie_SetData_schreibt_Werte_und_zeigt_die_Serie_auf_die_neuen_Bereiche()
     {
       string kopie = Path.Combine(_ordner, "Diagramm.xlsx");
       using (Workbook wb = Oeffne(Mappen.Booster(_ordner)))
@@ -188,7 +188,7 @@ namespace Privivan.Tests
     }
 
     [Fact]
-    public void L8_ExcelApp_teilt_eine_Anwendung_bis_Dispose()
+    public void ExcelApp_teilt_eine_Anwendung_bis_Dispose()
     {
       var appl = ExcelApp.Appl;
       Assert.Same(appl, ExcelApp.Appl);
