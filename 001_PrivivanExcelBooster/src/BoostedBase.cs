@@ -208,9 +208,9 @@ namespace Privivan.ExcelBooster {
       return result;
     }
 
-    public String Verketten(params String[] conditions) {
+    public String Verketten(params String[] parts) {
       StringBuilder result = new StringBuilder();
-      foreach (var s in conditions) {
+      foreach (var s in parts) {
         result.Append(s);
       }
       return result.ToString();
