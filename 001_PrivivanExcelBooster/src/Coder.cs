@@ -48,14 +48,7 @@ namespace Privivan.ExcelBooster
       string className = "Boosted";
       string code = CreateCode(@namespace, className, workbook, inputFields, outputFields);
       Assembly assembly = CreateAssembly(code);
-      if (assembly != null)
-      {
-        return assembly.GetType(@namespace + "." + className);
-      }
-      else
-      {
-        return null;
-      }
+      return assembly.GetType(@namespace + "." + className);
     }
 
     /// <summary>
